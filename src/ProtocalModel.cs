@@ -1,3 +1,6 @@
+using System;
+using System.Reflection;
+
 namespace SydaTia
 {
     /// <summary>
@@ -50,5 +53,24 @@ namespace SydaTia
         /// </summary>
         public string TimeStamp { get; set; }
 
+        /// <summary>
+        /// Reads the launch link's query, such as "sydatia://start?UID=1&amp;Token=t", into the
+        /// properties of the same names. Unknown names are passed over.
+        /// </summary>
+        public static ProtocalModel Parse(string link)
+        {
+            var model = new ProtocalModel();
+            var query = link.Substring(link.IndexOf('?') + 1);
+            foreach (var pair in query.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var parts = pair.Split(new[] { '=' }, 2);
+                var property = typeof(ProtocalModel).GetProperty(parts[0], BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                if (property != null && parts.Length == 2)
+                {
+                    property.SetValue(model, Convert.ChangeType(Uri.UnescapeDataString(parts[1]), property.PropertyType));
+                }
+            }
+            return model;
+        }
     }
 }

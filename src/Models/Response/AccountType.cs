@@ -1,0 +1,8 @@
+namespace SydaTia.Models.Response
+{
+    public enum AccountType
+    {
+        Shared,
+        Exclusive
+    }
+}

@@ -1,0 +1,9 @@
+namespace SydaTia.Models.Response
+{
+    public enum InvitationType
+    {
+        Mail,
+        TextOnly,
+        CopyOnly
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace SydaTia.Models.Response
+{
+    public class RoomNumPartiesResult
+    {
+        public List<int> NumParties { get; set; }
+    }
+}
