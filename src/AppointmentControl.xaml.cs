@@ -902,7 +902,7 @@ namespace SydaTia
 
         private void GetMeetingsOfSelectedRoom(string roomId)
         {
-            var meetings = App.ConferenceService.GetRoomConfs(this.meetingCalendar.SelectedDate.Date);
+            var meetings = App.ConferenceService.GetRoomConfs(roomId, this.meetingCalendar.SelectedDate.Date);
             List<Appointment> appointList = new List<Appointment>();
             meetings.ForEach(
                 (x) =>
@@ -1007,9 +1007,9 @@ namespace SydaTia
         #region 会议密码输入限制
         private void txtHostPassword_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            // The pattern is anchored only at the start, so input is accepted when it begins with
-            // an ASCII letter or digit.
-            Regex regex = new Regex("^[a-zA-Z0-9]+");
+            // The pattern is anchored at both ends, so input is accepted only when it is made
+            // entirely of ASCII letters and digits, as a paste is.
+            Regex regex = new Regex("^[a-zA-Z0-9]+$");
             e.Handled = !regex.IsMatch(e.Text);
         }
 

@@ -1,0 +1,9 @@
+namespace SydaTia.Controls
+{
+    public enum InvalidTimeBlockEnum
+    {
+        Valid,
+        Occupied,
+        BeforeNow
+    }
+}
