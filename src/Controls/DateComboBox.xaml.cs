@@ -5,7 +5,8 @@ using System.Windows.Controls;
 namespace SydaTia.Controls
 {
     /// <summary>
-    /// Offers a year of days from its start date.
+    /// Offers a year of days from its start date. A day picked by hand keeps the time of day that
+    /// SetDate gave.
     /// </summary>
     public partial class DateComboBox : UserControl
     {
@@ -41,9 +42,9 @@ namespace SydaTia.Controls
 
         public void SetDate(DateTime date)
         {
-            selectedDate = date.Date;
+            selectedDate = date;
             raiseEvent = false;
-            dateList.SelectedItem = dateList.Items.Cast<ComboBoxItem>().FirstOrDefault(i => (DateTime)i.Tag == selectedDate);
+            dateList.SelectedItem = dateList.Items.Cast<ComboBoxItem>().FirstOrDefault(i => (DateTime)i.Tag == date.Date);
             raiseEvent = true;
         }
 
@@ -51,7 +52,7 @@ namespace SydaTia.Controls
         {
             if (raiseEvent && dateList.SelectedItem is ComboBoxItem item)
             {
-                selectedDate = (DateTime)item.Tag;
+                selectedDate = (DateTime)item.Tag + selectedDate.TimeOfDay;
                 SelectedDateChanged?.Invoke(selectedDate);
             }
         }
