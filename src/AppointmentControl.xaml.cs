@@ -323,6 +323,11 @@ namespace SydaTia
                 var appointmentsForCalender = GetAppointmentListForCurrentUser(date);
                 this.Dispatcher.BeginInvoke(new Action<List<Appointment>>((appointsForCalender) =>
                 {
+                    // A reply for a day that is no longer selected came in late and is dropped.
+                    if (date.Date != this.meetingCalendar.SelectedDate.Date)
+                    {
+                        return;
+                    }
 
                     // Grouping by StartTime.Date gives one entry per day that has bookings, which
                     // is what the calendar marks.
