@@ -600,7 +600,6 @@ namespace SydaTia
         /// </summary>
         private void timePicker_SelectedTimeBlockChanged(DateTime startTime, DateTime endTime)
         {
-            DateTime seletedDate = this.meetingCalendar.SelectedDate;
             this.SelectedDate = startTime;
             timeInput.SetTime(startTime);
             var duration = endTime - startTime;
