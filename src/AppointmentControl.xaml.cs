@@ -300,8 +300,7 @@ namespace SydaTia
         private void GetMeetingList(DateTime date, bool clearTimePicker = true)
         {
             var refreshTimepicker = true;
-            // In effect this is true only for shared accounts.
-            if (App.AccountType != AccountType.Exclusive && App.AccountType == AccountType.Shared)
+            if (App.AccountType == AccountType.Shared)
             {
                 // While the room list is shown, the details timeline is hidden and is not
                 // refreshed. Only the search inputs are reset.
