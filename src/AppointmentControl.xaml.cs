@@ -333,8 +333,7 @@ namespace SydaTia
                     var bookingDates = from a in appointmentsForCalender
                                        group a by a.StartTime.Date into g
                                        select g.Key;
-                    this.meetingCalendar.AppointmentDates = new ObservableCollection<DateTime>(from g in bookingDates
-                                                                                                select g);
+                    this.meetingCalendar.AppointmentDates = new ObservableCollection<DateTime>(bookingDates);
                     if (refreshTimepicker)
                     {
                         if (App.AccountType == AccountType.Exclusive)
@@ -520,8 +519,7 @@ namespace SydaTia
             var bookingDates = from a in GetAppointmentListForCurrentUser(meetingCalendar.SelectedDate)
                                group a by a.StartTime.Date into g
                                select g.Key;
-            this.meetingCalendar.AppointmentDates = new ObservableCollection<DateTime>(from g in bookingDates
-                                                                                       select g);
+            this.meetingCalendar.AppointmentDates = new ObservableCollection<DateTime>(bookingDates);
             // The timeline is generated for the day first. Then the period picked in the room list
             // is applied, and then its start time.
             timePicker.GenerateTimes(this.meetingCalendar.SelectedDate, true);
@@ -566,8 +564,7 @@ namespace SydaTia
                         var bookingDates = from a in value.AppointmentList
                                            group a by a.StartTime.Date into g
                                            select g.Key;
-                        this.meetingCalendar.AppointmentDates = new ObservableCollection<DateTime>(from g in bookingDates
-                                                                                                   select g);
+                        this.meetingCalendar.AppointmentDates = new ObservableCollection<DateTime>(bookingDates);
                     }
                 }
             }
@@ -983,8 +980,7 @@ namespace SydaTia
             var bookingDates = from a in GetAppointmentListForCurrentUser(meetingCalendar.SelectedDate)
                                group a by a.StartTime.Date into g
                                select g.Key;
-            this.meetingCalendar.AppointmentDates = new ObservableCollection<DateTime>(from g in bookingDates
-                                                                                       select g);
+            this.meetingCalendar.AppointmentDates = new ObservableCollection<DateTime>(bookingDates);
             SetMeetingRoomListStartTime();
             var mainWindow = Tag as MainWindow;
             if (mainWindow != null)
